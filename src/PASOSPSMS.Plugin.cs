@@ -105,13 +105,13 @@ internal class CachedHttpSequenceAction : ISequenceActionAsync, ISequenceAction
 					}
 					array2[num] = text;
 					array[1] = Module.aa<string>(402786681);
-					array[2] = Uri.EscapeDataString(Module.aa<string>(1538368801) + itemNumber);
+					array[2] = Module.aa<string>(1538368801) + Uri.EscapeDataString(itemNumber);
 					array[3] = Module.z<string>(-1083332385);
-					array[4] = Uri.EscapeDataString(Module.ab<string>(-1517993438) + mosquitoId);
+					array[4] = Module.ab<string>(-1517993438) + Uri.EscapeDataString(mosquitoId);
 					string requestUri = string.Concat(array);
-					// The response is not checked; only an exception or the 12-second timeout
+					// The response is not checked; only an exception, a cancel or the 12-second timeout
 					// stops the success result.
-					await sharedHttp.GetAsync(requestUri);
+					await sharedHttp.GetAsync(requestUri, cancel);
 					argument = Module.y<string>(-1352676364);
 				}
 			}
