@@ -58,19 +58,17 @@ internal class CachedHttpSequenceAction : ISequenceActionAsync, ISequenceAction
 		{
 			return Module.ab<string>(1414242088);
 		}
-		string argument;
-		(string, string) tuple = ArgumentControl.DecodeArgument<string, (string, string), char>(setupArgument);
-		string itemNumber = tuple.Item1;
-		string mosquitoId = tuple.Item2;
+		string result;
+		(string itemNumber, string mosquitoId) = ArgumentControl.DecodeArgument<string, (string, string), char>(setupArgument);
 		if (itemNumber == null || itemNumber.Length < 2 || itemNumber.Length > 32)
 		{
-			argument = Module.ab<string>(1426405146);
+			result = Module.ab<string>(1426405146);
 		}
 		else
 		{
 			if (mosquitoId != null && (mosquitoId.Length < 2 || mosquitoId.Length > 64))
 			{
-				argument = Module.aa<string>(1192632975);
+				result = Module.aa<string>(1192632975);
 			}
 			else
 			{
@@ -85,7 +83,7 @@ internal class CachedHttpSequenceAction : ISequenceActionAsync, ISequenceAction
 				}
 				if (!isDue)
 				{
-					argument = Module.ab<string>(-82283320);
+					result = Module.ab<string>(-82283320);
 				}
 				else
 				{
@@ -112,11 +110,11 @@ internal class CachedHttpSequenceAction : ISequenceActionAsync, ISequenceAction
 					// The response is not checked; only an exception, a cancel or the 12-second timeout
 					// stops the success result.
 					await sharedHttp.GetAsync(requestUri, cancel);
-					argument = Module.y<string>(-1352676364);
+					result = Module.y<string>(-1352676364);
 				}
 			}
 		}
-		return argument;
+		return result;
 	}
 	/// <summary>
 	/// Returns true and records the time only when this key has no send in the last 10 seconds; a
@@ -175,14 +173,12 @@ internal partial class ArgumentControl : UserControl, ISequenceActionControl
 		}
 		set
 		{
-			ValueTuple<string, string> valueTuple = ArgumentControl.DecodeArgument<string, ValueTuple<string, string>, char>(value);
-			string item = valueTuple.Item1;
-			string item2 = valueTuple.Item2;
+			(string itemNumber, string mosquitoId) = ArgumentControl.DecodeArgument<string, ValueTuple<string, string>, char>(value);
 			// A failed assignment leaves that box empty instead of stopping the panel from
 			// loading.
 			try
 			{
-				this.txtItemNumber.Text = item;
+				this.txtItemNumber.Text = itemNumber;
 			}
 			catch
 			{
@@ -190,7 +186,7 @@ internal partial class ArgumentControl : UserControl, ISequenceActionControl
 			}
 			try
 			{
-				this.txtMosquitoId.Text = item2;
+				this.txtMosquitoId.Text = mosquitoId;
 			}
 			catch
 			{
