@@ -1,4 +1,3 @@
-using System;
 using System.Configuration;
 
 namespace STQCDecoder2.TELRITIA
@@ -36,11 +35,4 @@ namespace STQCDecoder2.TELRITIA
 			}
 		}
 	}
-}
-/// <summary>
-/// The id sent when a step gives none: this machine's name.
-/// </summary>
-internal class n
-{
-	internal static readonly string fh = Environment.MachineName;
 }

@@ -91,7 +91,7 @@ internal class CachedHttpSequenceAction : ISequenceActionAsync, ISequenceAction
 					// building the query.
 					if (string.IsNullOrEmpty(mosquitoId))
 					{
-						mosquitoId = n.fh;
+						mosquitoId = Environment.MachineName;
 					}
 					string[] array = new string[5];
 					string[] array2 = array;

@@ -93,7 +93,7 @@ public class CachedHttpSequenceActionTests : IDisposable
 		(result, url) = await this.InvokeAsync(this.Argument("S-2", ""), null);
 		Assert.Equal(Module.y<string>(-1352676364), result);
 		Assert.Contains("S-2", url);
-		Assert.Contains(n.fh, url);
+		Assert.Contains(Environment.MachineName, url);
 	}
 	[Fact]
 	public async Task RefusalsSendNothing()
