@@ -94,14 +94,12 @@ internal class CachedHttpSequenceAction : ISequenceActionAsync, ISequenceAction
 						mosquitoId = Environment.MachineName;
 					}
 					string[] array = new string[5];
-					string[] array2 = array;
-					int num = 0;
 					string text = Configuration.Default.ServerAddress.TrimEnd();
 					if (text == null)
 					{
 						text = Module.z<string>(2147413844);
 					}
-					array2[num] = text;
+					array[0] = text;
 					array[1] = Module.aa<string>(402786681);
 					array[2] = Module.aa<string>(1538368801) + Uri.EscapeDataString(itemNumber);
 					array[3] = Module.z<string>(-1083332385);
