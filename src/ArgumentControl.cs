@@ -4,18 +4,17 @@ internal partial class ArgumentControl
 {
 	// Each part is escaped, so the separator never stands inside one.
 	private const char Separator = '|';
-	internal static string EncodeArgument<T>(T itemNumber, T id)
+	internal static string EncodeArgument(string itemNumber, string id)
 	{
-		return Uri.EscapeDataString(Convert.ToString(itemNumber)) + Separator + Uri.EscapeDataString(Convert.ToString(id));
+		return Uri.EscapeDataString(itemNumber) + Separator + Uri.EscapeDataString(id);
 	}
 	/// <summary>
-	/// TSeparator is the separator's type. A missing or empty part, as in a new step's empty
-	/// setup string, comes back as null.
+	/// A missing or empty part, as in a new step's empty setup string, comes back as null.
 	/// </summary>
-	internal static TPair DecodeArgument<TText, TPair, TSeparator>(TText setupArgument)
+	internal static (string, string) DecodeArgument(string setupArgument)
 	{
-		string[] parts = (Convert.ToString(setupArgument) + Separator).Split(Separator);
-		return (TPair)(object)(ArgumentControl.DecodePart(parts[0]), ArgumentControl.DecodePart(parts[1]));
+		string[] parts = (setupArgument + Separator).Split(Separator);
+		return (ArgumentControl.DecodePart(parts[0]), ArgumentControl.DecodePart(parts[1]));
 	}
 	private static string DecodePart(string part)
 	{

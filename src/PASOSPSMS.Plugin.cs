@@ -59,7 +59,7 @@ internal class CachedHttpSequenceAction : ISequenceActionAsync, ISequenceAction
 			return Module.ab<string>(1414242088);
 		}
 		string result;
-		(string itemNumber, string mosquitoId) = ArgumentControl.DecodeArgument<string, (string, string), char>(setupArgument);
+		(string itemNumber, string mosquitoId) = ArgumentControl.DecodeArgument(setupArgument);
 		if (itemNumber == null || itemNumber.Length < 2 || itemNumber.Length > 32)
 		{
 			result = Module.ab<string>(1426405146);
@@ -167,11 +167,11 @@ internal partial class ArgumentControl : UserControl, ISequenceActionControl
 	{
 		get
 		{
-			return ArgumentControl.EncodeArgument<string>(this.txtItemNumber.Text, this.txtMosquitoId.Text);
+			return ArgumentControl.EncodeArgument(this.txtItemNumber.Text, this.txtMosquitoId.Text);
 		}
 		set
 		{
-			(string itemNumber, string mosquitoId) = ArgumentControl.DecodeArgument<string, ValueTuple<string, string>, char>(value);
+			(string itemNumber, string mosquitoId) = ArgumentControl.DecodeArgument(value);
 			// A failed assignment leaves that box empty instead of stopping the panel from
 			// loading.
 			try

@@ -39,7 +39,7 @@ public class CachedHttpSequenceActionTests : IDisposable
 	private string Argument(string itemNumber, string id)
 	{
 		ISequenceActionControl panel = (ISequenceActionControl)this.action.CreateActionControl();
-		panel.Argument = ArgumentControl.EncodeArgument<string>(itemNumber, id);
+		panel.Argument = ArgumentControl.EncodeArgument(itemNumber, id);
 		return panel.Argument;
 	}
 	// Gives the action's text and the unescaped URL of the request it sent, or null when it sent none;
@@ -74,7 +74,7 @@ public class CachedHttpSequenceActionTests : IDisposable
 		foreach (string id in new[] { "M|1%", "" })
 		{
 			Control panel = this.action.CreateActionControl();
-			string argument = ArgumentControl.EncodeArgument<string>("P-1", id);
+			string argument = ArgumentControl.EncodeArgument("P-1", id);
 			((ISequenceActionControl)panel).Argument = argument;
 			Assert.Equal(new[] { id, "P-1" }, panel.Controls.OfType<TextBox>().Select(box => box.Text));
 			Assert.Equal(argument, ((ISequenceActionControl)panel).Argument);
